@@ -1,0 +1,5 @@
+using UnityEngine;
+
+public class Attackable : MonoBehaviour {
+	public virtual void OnCollisionCallback(GameObject obj = null) {}
+}
