@@ -320,9 +320,9 @@ public class Wall : MonoBehaviour
 					on_falling = true;
 					if(Ninja._Distance < 2000)
 					{
-						Vector3 pos = transform.position;
-						pos.y += 0.5f;
-						GameObject iconObj = Instantiate(PrefabIconJump, pos, transform.rotation);
+						Vector3 icon_pos = transform.position;
+						icon_pos.y += 0.5f;
+						GameObject iconObj = Instantiate(PrefabIconJump, icon_pos, transform.rotation);
 						if(_model_type == 1)
 						{
 							iconObj.transform.GetChild(0).GetComponent<SpriteRenderer>().sprite = JumpDir2;
