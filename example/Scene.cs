@@ -100,7 +100,9 @@ public class Scene
 		p._BossAppear = Clip("boss_appear");
 		p._EfctBurnFire = s.Effect("EfctBurnFire", 1f);
 		p._EfctLanding = s.Effect("EfctLanding", 0.5f);
-		p._DaiShuriken = s.Thrown<DaiShuriken>("DaiShuriken", "ShurikenDamage").gameObject;
+		DaiShuriken dai = s.Thrown<DaiShuriken>("DaiShuriken", "ShurikenDamage");
+		dai._ReverseForce = p._Daishuriken_ReverseForce;
+		p._DaiShuriken = dai.gameObject;
 		p._Charm = s.Thrown<Charm>("Charm", "FireDamage").gameObject;
 		GameObject coin = s.Prefab("Coin", "Coin");
 		coin.AddComponent<SphereCollider>().radius = 0.25f;
@@ -307,6 +309,7 @@ public class Scene
 
 		GameObject rails = Obj("Rails", things);
 		Rails r = Rails = rails.AddComponent<Rails>();
+		r._FowardN = 10;	// the tutorial's events (Tutorial.EVT_OFST) expect ten tiles ahead
 		r._Ground = ground;
 		r._Light = light;
 		r._SakuraEffect = Obj("Sakura", things);
@@ -326,7 +329,7 @@ public class Scene
 		Wall w = wall.AddComponent<Wall>();
 		w.PrefabCoin = p._Coin;
 		w.PrefabBonfire = Prefab("Bonfire", "FireDamage");
-		Box(w.PrefabBonfire, new Vector3(0, 0.5f, 0), new Vector3(0.5f, 1f, 0.5f));
+		Box(w.PrefabBonfire, new Vector3(0, 0.3f, 0), new Vector3(0.5f, 0.6f, 0.5f));
 		w.PrefabBonfire.AddComponent<Attackable>();
 		w.PrefabShuriken = Thrown<Shuriken>("Shuriken", "ShurikenDamage").gameObject;
 		w.PrefabAshigaru = Soldier("Ashigaru", Ashigaru.TYPE.NORMAL);

@@ -38,8 +38,8 @@ public class HUD : MonoBehaviour
 			_BossPanel.SetActive(false);
 			return;
 		}
-		_BossPanel.SetActive(true);
 		_TxtBossName.text = name;
+		_BossPanel.SetActive(true);
 	}
 
 	public void SetPauseEnable(bool enable)

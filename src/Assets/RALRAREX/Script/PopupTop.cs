@@ -9,12 +9,12 @@ public class PopupTop : MonoBehaviour {
 
     // sel: 0 = OK, 1 = Cancel
     public void On(string msg, string ok, string cancel, bool only_ok, Action<int> callback) {
-        gameObject.SetActive(true);
-        _BtnCancel.SetActive(!only_ok);
         _TxtMessage.text = msg;
         _TxtOK.text = ok;
         _TxtCancel.text = cancel;
+        _BtnCancel.SetActive(!only_ok);
         _Callback = callback;
+        gameObject.SetActive(true);
     }
 
     public void OnBtnOK() {
