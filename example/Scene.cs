@@ -109,6 +109,7 @@ public class Scene
 		Coin c = coin.AddComponent<Coin>();
 		c._EfctGet = s.Effect("EfctCoinGet", 0.5f);
 		c._SE = Clip("coin");
+		c._VelY = 0.15f;	// a thrown coin rises about a tile and falls back to the Ninja
 		p._Coin = coin;
 		p._Skins = new NinjaSkin[] {
 			new NinjaSkin { name_idx = LangPack.TYPE.SKIN_NINJA, body = new Mesh(), arm = new Mesh(), armL = new Mesh(), foot = new Mesh() },

@@ -65,6 +65,7 @@ public class JobTests
 		int gaps = 0;
 		Assert.True(p.Auto(() => { if(p.Rails.GetCurrentTile().IsEmpty() && p.Ninja.transform.position.y > 0.1f) ++gaps; return Ninja._Distance >= 100; }, 3000, jump: true, taps: true));
 		Assert.True(gaps > 0);
+		Assert.All(p.Rails.GetComponentsInChildren<Wall>(), w => Assert.True(w.IsEmpty() || w.GetType() == Wall.TYPE.NORMAL));	// only gaps from 75 in stage 1
 
 		// a tap in the top fifth does nothing; a jump, then one more in the air, then no more
 		Assert.True(p.Auto(() => p.Ninja.transform.position.y == 0f && Ninja._Distance >= 101, 100, jump: true));
