@@ -108,10 +108,8 @@ namespace UnityEngine
 		public GameObject gameObject { get { return _GameObject; } }
 		public Transform transform { get { return _GameObject.transform; } }
 		public override string name { get { return _GameObject.name; } set { _GameObject.name = value; } }
-		public string tag { get { return _GameObject.tag; } }
 		public bool CompareTag(string t) { return _GameObject.tag == t; }
 		public T GetComponent<T>() { return _GameObject.GetComponent<T>(); }
-		public T GetComponentInChildren<T>() { return _GameObject.GetComponentInChildren<T>(); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return _GameObject.GetComponentsInChildren<T>(includeInactive); }
 	}
 
@@ -159,8 +157,7 @@ namespace UnityEngine
 		public Quaternion localRotation = Quaternion.identity;
 		public Vector3 localScale = Vector3.one;
 
-		public Transform parent { get { return _Parent; } set { SetParent(value); } }
-		public int childCount { get { return _Children.Count; } }
+		public Transform parent { get { return _Parent; } }
 		public Transform GetChild(int i) { return _Children[i]; }
 		public Transform Find(string n) {
 			foreach (Transform c in _Children) {

@@ -13,7 +13,7 @@ namespace UnityEngine
 	}
 
 	public enum KeyCode { A, L, M }
-	public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
+	public enum TouchPhase { Began }
 
 	public struct Touch
 	{
