@@ -24,6 +24,12 @@ namespace UnityEngine
 
 		public static void Print(string text) { Out.WriteLine("[" + Frame + "] " + text); }
 
+		// a change to the text of an active one is printed
+		internal static string ShowText(Component c, string old, string text) {
+			if (old != text && c.gameObject.activeInHierarchy) Print(c.name + ": " + text);
+			return text;
+		}
+
 		// begins from an empty world: every object is destroyed, the clock and input start again
 		public static void Reset() {
 			foreach (Behaviour b in _Behaviours.ToArray()) DestroyNow(b.gameObject);
@@ -117,8 +123,8 @@ namespace UnityEngine
 			go._Shown = true;
 			foreach (Component c in go._Components.ToArray()) {
 				// a text that comes into view is printed, so that the player sees it
-				if (c is UI.Text t && t.text != "") Print(t.name + ": " + t.text);
-				if (c is TextMesh tm && tm.text != "") Print(tm.name + ": " + tm.text);
+				string shown = c is UI.Text t ? t.text : (c is TextMesh tm ? tm.text : "");
+				if (shown != "") Print(c.name + ": " + shown);
 				Wake(c);
 			}
 			foreach (Transform child in go.transform._Children.ToArray()) Activate(child.gameObject);

@@ -7,10 +7,7 @@ namespace UnityEngine.UI
 		string _Text = "";
 		public string text {
 			get { return _Text; }
-			set {
-				if (_Text != value && gameObject.activeInHierarchy) Engine.Print(name + ": " + value);
-				_Text = value;
-			}
+			set { _Text = Engine.ShowText(this, _Text, value); }
 		}
 	}
 }
