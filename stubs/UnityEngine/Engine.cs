@@ -18,23 +18,27 @@ namespace UnityEngine
 		static readonly List<Coroutine> _Coroutines = new List<Coroutine>();
 		static readonly List<KeyValuePair<Object, float>> _Pending = new List<KeyValuePair<Object, float>>();
 		static readonly HashSet<long> _Overlaps = new HashSet<long>();
+		static readonly List<Component> _Texts = new List<Component>();
 		static readonly Dictionary<Component, int> _Ids = new Dictionary<Component, int>(ReferenceEqualityComparer.Instance);
 		static readonly Dictionary<(Type, string), MethodInfo> _Methods = new Dictionary<(Type, string), MethodInfo>();
 		static int _NextId;
 
 		public static void Print(string text) { Out.WriteLine("[" + Frame + "] " + text); }
 
-		// a change to the text of an active one is printed
+		// a text that changes or comes into view is printed at the end of the frame, as the player sees it
 		internal static string ShowText(Component c, string old, string text) {
-			if (old != text && c.gameObject.activeInHierarchy) Print(c.name + ": " + text);
+			if (old != text) ShowText(c);
 			return text;
+		}
+		static void ShowText(Component c) {
+			if (!_Texts.Exists(t => ReferenceEquals(t, c))) _Texts.Add(c);
 		}
 
 		// begins from an empty world: every object is destroyed, the clock and input start again
 		public static void Reset() {
 			foreach (Behaviour b in _Behaviours.ToArray()) DestroyNow(b.gameObject);
 			foreach (Collider c in _Colliders.ToArray()) DestroyNow(c.gameObject);
-			_Behaviours.Clear(); _Colliders.Clear(); _Coroutines.Clear(); _Pending.Clear(); _Overlaps.Clear(); _Ids.Clear();
+			_Behaviours.Clear(); _Colliders.Clear(); _Coroutines.Clear(); _Texts.Clear(); _Pending.Clear(); _Overlaps.Clear(); _Ids.Clear();
 			Frame = 0;
 			Time.time = 0f;
 			Time.timeScale = 1f;
@@ -56,6 +60,11 @@ namespace UnityEngine
 			}
 			Call("LateUpdate");
 			Resume(true);
+			foreach (Component c in _Texts) {
+				string text = c is UI.Text t ? t.text : ((TextMesh)c).text;
+				if (!c._destroyed && c.gameObject.activeInHierarchy && text != "") Print(c.name + ": " + text);
+			}
+			_Texts.Clear();
 			for (int i = 0; i < _Pending.Count; i++) {
 				if (_Pending[i].Value <= Time.time) { Object o = _Pending[i].Key; _Pending.RemoveAt(i--); DestroyNow(o); }
 			}
@@ -122,9 +131,7 @@ namespace UnityEngine
 			if (!go.activeInHierarchy || go._Shown) return;
 			go._Shown = true;
 			foreach (Component c in go._Components.ToArray()) {
-				// a text that comes into view is printed, so that the player sees it
-				string shown = c is UI.Text t ? t.text : (c is TextMesh tm ? tm.text : "");
-				if (shown != "") Print(c.name + ": " + shown);
+				if (c is UI.Text || c is TextMesh) ShowText(c);
 				Wake(c);
 			}
 			foreach (Transform child in go.transform._Children.ToArray()) Activate(child.gameObject);
