@@ -76,7 +76,6 @@ public class World : MonoBehaviour
 			++SocialSvc._GameData.data.play_num;
 			SocialSvc._GameData.data.total_distance += (uint)Ninja._Distance;
 			SocialSvc.SaveGameData();
-			HUD._Instance.SetPauseEnable(false);
 			HUD._Instance._BtnRetry.SetActive(true);
 			break;
 		}
