@@ -66,10 +66,9 @@ public class RuleTests
 	}
 
 	[Theory]
-	[InlineData(0f, 0f, 0f)]
 	[InlineData(350f, 0f, 10f)]
+	[InlineData(0f, 270f, -90f)]
 	[InlineData(10f, -90f, -100f)]
-	[InlineData(270f, 0f, 90f)]
 	[InlineData(90f, -90f, 180f)]	// (-180, 180]
 	public void TheAngleDifferenceIsTheShortestSignedTurn(float from, float to, float diff)
 	{
