@@ -102,7 +102,6 @@ namespace UnityEngine
 			MethodInfo m = Find(((object)c).GetType(), name);
 			if (m == null) return;
 			ParameterInfo[] ps = m.GetParameters();
-			if (ps.Length == 1 && arg is string s && ps[0].ParameterType.IsEnum) arg = Enum.Parse(ps[0].ParameterType, s);
 			try {
 				m.Invoke(c, ps.Length == 0 ? null : new object[] { arg });
 			} catch (TargetInvocationException e) {
