@@ -19,7 +19,6 @@ namespace UnityEngine
 		static readonly List<KeyValuePair<Object, float>> _Pending = new List<KeyValuePair<Object, float>>();
 		static readonly HashSet<long> _Overlaps = new HashSet<long>();
 		static readonly List<Component> _Texts = new List<Component>();
-		static readonly Dictionary<Component, int> _Ids = new Dictionary<Component, int>(ReferenceEqualityComparer.Instance);
 		static readonly Dictionary<(Type, string), MethodInfo> _Methods = new Dictionary<(Type, string), MethodInfo>();
 		static int _NextId;
 
@@ -38,7 +37,7 @@ namespace UnityEngine
 		public static void Reset() {
 			foreach (Behaviour b in _Behaviours.ToArray()) DestroyNow(b.gameObject);
 			foreach (Collider c in _Colliders.ToArray()) DestroyNow(c.gameObject);
-			_Behaviours.Clear(); _Colliders.Clear(); _Coroutines.Clear(); _Texts.Clear(); _Pending.Clear(); _Overlaps.Clear(); _Ids.Clear();
+			_Behaviours.Clear(); _Colliders.Clear(); _Coroutines.Clear(); _Texts.Clear(); _Pending.Clear(); _Overlaps.Clear();
 			Frame = 0;
 			Time.time = 0f;
 			Time.timeScale = 1f;
@@ -115,7 +114,7 @@ namespace UnityEngine
 		}
 
 		internal static void Register(Component c) {
-			_Ids[c] = _NextId++;
+			c._Id = _NextId++;
 			if (c is Behaviour b) _Behaviours.Add(b);
 			if (c is Collider col) _Colliders.Add(col);
 		}
@@ -183,7 +182,7 @@ namespace UnityEngine
 
 		// an overlap that begins between two enabled colliders sends OnTriggerEnter to both sides
 		static void Triggers() {
-			Collider[] cs = _Colliders.FindAll(c => !c._destroyed && c.enabled && c.gameObject.activeInHierarchy).ToArray();
+			Collider[] cs = _Colliders.FindAll(Touchable).ToArray();
 			HashSet<long> now = new HashSet<long>();
 			for (int i = 0; i < cs.Length; i++) {
 				for (int j = i + 1; j < cs.Length; j++) {
@@ -191,7 +190,7 @@ namespace UnityEngine
 					Rigidbody ra = a.attachedRigidbody, rb = b.attachedRigidbody;
 					if (ra != null && ReferenceEquals(ra, rb)) continue;
 					if (!a.Overlaps(b)) continue;
-					int ia = _Ids[a], ib = _Ids[b];
+					int ia = a._Id, ib = b._Id;
 					long key = Math.Min(ia, ib) * 0x100000000L + Math.Max(ia, ib);
 					now.Add(key);
 					if (_Overlaps.Contains(key)) continue;

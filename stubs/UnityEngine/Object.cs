@@ -2,7 +2,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Reflection;
 
 namespace UnityEngine
 {
@@ -105,6 +104,7 @@ namespace UnityEngine
 	public class Component : Object
 	{
 		internal GameObject _GameObject;
+		internal int _Id;
 		public GameObject gameObject { get { return _GameObject; } }
 		public Transform transform { get { return _GameObject.transform; } }
 		public override string name { get { return _GameObject.name; } set { _GameObject.name = value; } }
