@@ -87,7 +87,7 @@ public class Play
 				Wall after = Rails.GetWallTile(Rails._CrntIdx + 2) ?? next;
 				GameObject boss = Boss;
 				Vector3 bd = boss != null ? boss.transform.position - pos : Vector3.zero;
-				float ahead = Vector3.Dot(bd, right), aside = bd.magnitude * bd.magnitude - ahead * ahead;
+				float ahead = Vector3.Dot(bd, right), aside = bd.sqrMagnitude - ahead * ahead;
 				bool thrown = false;
 				foreach(Shuriken t in Thrown) {
 					Vector3 td = t.transform.position - pos;
