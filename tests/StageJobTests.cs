@@ -65,6 +65,15 @@ public class StageJobTests
 	}
 
 	[Fact]
+	public void StageFivesFirstMidBossComesAtFiveHundred()
+	{
+		Play p = new Play(Play.Save(), stage: 4, distance: 499);
+		Assert.True(p.RunUntil(() => p.Playing, 200));
+		Assert.True(p.Auto(() => p.Boss != null, 300, jump: true));
+		Assert.Equal("Benkei", p.HUD._TxtBossName.text);
+	}
+
+	[Fact]
 	public void TheTutorialStopsAtEachStepUntilItsButtonIsClicked()
 	{
 		Play p = new Play();

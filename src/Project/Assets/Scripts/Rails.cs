@@ -200,10 +200,6 @@ public class Rails : MonoBehaviour {
 			{
 				ret	= (int)idx ;
 			}
-			else
-			{
-				ret	= -1 ;
-			}
 		};
 
 		System.Action<int>	NoOnimask	= (int len) =>
