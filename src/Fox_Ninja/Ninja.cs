@@ -224,9 +224,9 @@ public class Ninja : MonoBehaviour
 		_InternalDistance = 0;
 
 		// newbie speed
-		float record = (float)SocialSvc._GameData.data.record / 500f;
-		float totalDist = (float)SocialSvc._GameData.data.total_distance / 5000f;
-		float playNum = (float)SocialSvc._GameData.data.play_num / 10f;
+		float record = SocialSvc._GameData.data.record / 500f;
+		float totalDist = SocialSvc._GameData.data.total_distance / 5000f;
+		float playNum = SocialSvc._GameData.data.play_num / 10f;
 		float diff = _StartSpeed - _NewbieSpeed;
 
 		if(record > 1f) record = 1f;
@@ -386,7 +386,7 @@ public class Ninja : MonoBehaviour
 			TouchPhase phase = t.phase;
 
 			if(phase == TouchPhase.Began) {
-				Vector2 p = new Vector2(((float)t.position.x / (float)Screen.width), ((float)t.position.y / (float)Screen.height));
+				Vector2 p = new Vector2((t.position.x / Screen.width), (t.position.y / Screen.height));
 				if(p.y <= 0.8f) {
 					if(p.x < 0.5f)
 						ChangeDirection();
@@ -741,7 +741,7 @@ public class Ninja : MonoBehaviour
 			ps.y = rail.GetCurrentBaseZ();
 
 			// Efct logs
-			GameObject obj = GameObject.Instantiate(_EfctLog, ps, Quaternion.identity) as GameObject;
+			GameObject obj = GameObject.Instantiate(_EfctLog, ps, Quaternion.identity);
 			obj.GetComponent<EfctLog>().SetMeshFilter(ld.mesh_filter);
 			
 			ld.tg_pos.y = 2f;

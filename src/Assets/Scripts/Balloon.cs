@@ -56,8 +56,7 @@ public class Balloon : MonoBehaviour
 
 	public void OnBoom() 
 	{
-		GameObject efctBoom = 
-			Instantiate(_EfctBoom, transform.position, Quaternion.identity) as GameObject;
+		Instantiate(_EfctBoom, transform.position, Quaternion.identity);
 		StartCoroutine(WaitDisable());
 		
 		_Ninja.OnBalloonBoom();

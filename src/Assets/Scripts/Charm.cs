@@ -24,7 +24,7 @@ public class Charm : Shuriken
 		Transform tr = obj.transform.Find("Model").Find("Body");
 		
 		GameObject goFire = GameObject.Instantiate(Preference._Instance._EfctBurnFire, 
-		                                             tr.position, Quaternion.identity) as GameObject;	
+		                                             tr.position, Quaternion.identity);	
 		goFire.transform.SetParent(tr, true);
 		
 		base.OnCollisionCallback (obj);

@@ -78,8 +78,7 @@ public class Coin : MonoBehaviour
 	public void OnGet(uint amount = 1) 
 	{
 		if (amount == 1) {
-			GameObject efctGet = 
-				Instantiate(_EfctGet, transform.position, Quaternion.Euler(-90f, 0f, 0f)) as GameObject;
+			Instantiate(_EfctGet, transform.position, Quaternion.Euler(-90f, 0f, 0f));
 		}
 		
 		Setup.PlayAtPoint(_SE, transform.position);

@@ -648,7 +648,7 @@ public class Rails : MonoBehaviour {
 		ninja._DisableDistance	= true ;
 
 		// ボスを作る。
-		GameObject	obj	= GameObject.Instantiate( _PrefabBoss[_BossParam.idx], pos, Quaternion.identity ) as GameObject ;
+		GameObject	obj	= GameObject.Instantiate( _PrefabBoss[_BossParam.idx], pos, Quaternion.identity ) ;
 		_BossParam.obj	= obj ;
 
 		Samurai	samurai	= obj.GetComponent<Samurai>() ;
@@ -781,7 +781,7 @@ public class Rails : MonoBehaviour {
 		// ベスト距離なら旗を立てる
 		uint rec = SocialSvc._GameData.data.record;
 		if( rec > 0 && World._Instance._State == World.STATE.PLAY && rec == distance ){
-			GameObject be = GameObject.Instantiate( _PrefabBestFlag, Vector3.zero, Quaternion.identity) as GameObject;
+			GameObject be = GameObject.Instantiate( _PrefabBestFlag, Vector3.zero, Quaternion.identity);
 			
 			// Wallの子にして 表示用の Prefabをインスタンス
 			be.transform.SetParent( newWall.transform );
@@ -1081,7 +1081,7 @@ public class Rails : MonoBehaviour {
 			Wall wl = GenerateTile( Wall.TYPE.NORMAL, cur_r ) ;
 			if( _WallStr.Length > 0 )
 			{
-				GameObject	text_tile = GameObject.Instantiate( _PrefabTextTile, Vector3.zero, Quaternion.identity ) as GameObject ;
+				GameObject	text_tile = GameObject.Instantiate( _PrefabTextTile, Vector3.zero, Quaternion.identity ) ;
 				text_tile.transform.SetParent( wl.transform ) ;
 				text_tile.transform.localPosition	= Vector3.zero ;
 				if( !cur_r )
@@ -1338,7 +1338,7 @@ public class Rails : MonoBehaviour {
 			GenerateTile(Wall.TYPE.NORMAL, true);//方向転換する
 		}
 		Wall	wall	= _List[_List.Count-3] ;
-		GameObject	text_tile = GameObject.Instantiate( _PrefabTextTile, Vector3.zero, Quaternion.identity ) as GameObject ;
+		GameObject	text_tile = GameObject.Instantiate( _PrefabTextTile, Vector3.zero, Quaternion.identity ) ;
 		text_tile.transform.SetParent( wall.transform ) ;
 		text_tile.transform.localPosition	= Vector3.zero ;
 		GenerateTile(Wall.TYPE.NORMAL, false);

@@ -163,7 +163,7 @@ public class Wall : MonoBehaviour
 	
 	public void SetModel(GameObject model_prefab, float deg, int type)
 	{
-		GameObject model = Instantiate(model_prefab, Vector3.zero, Quaternion.identity) as GameObject;
+		GameObject model = Instantiate(model_prefab, Vector3.zero, Quaternion.identity);
 		model.transform.SetParent(this.transform, false);
 		model.transform.eulerAngles = new Vector3(0,deg,0);
 
@@ -291,7 +291,7 @@ public class Wall : MonoBehaviour
 			float speed_dai = World._Instance._Ninja._Speed;
 			Vector3 pos_dai = transform.position + (normal_dai * 4.00f) + (Vector3.up * 0.75f);
 			Vector3 force_dai = normal_dai * (speed_dai - Preference._Instance._Daishuriken_Speed);
-			GameObject dai_shuriken = Instantiate(Preference._Instance._DaiShuriken, pos_dai, Quaternion.identity) as GameObject;
+			GameObject dai_shuriken = Instantiate(Preference._Instance._DaiShuriken, pos_dai, Quaternion.identity);
 			DaiShuriken dai_shuriken_comp = dai_shuriken.GetComponent<DaiShuriken>();
 			dai_shuriken_comp.OnCreate(force_dai, 10f);
 			dai_shuriken_comp._ReverseForce = Preference._Instance._Daishuriken_ReverseForce;

@@ -58,7 +58,7 @@ public class Preference : MonoBehaviour {
         // 게임 화면 해상도 제한
         var rslt = Screen.currentResolution;
         Debug.Log(" * Resolution=" + rslt.ToString());
-        float scaleH = (float)rslt.height / (float)rslt.width;
+        float scaleH = (float)rslt.height / rslt.width;
 
         int resX = 1280;
         if (rslt.width < resX) {
