@@ -695,8 +695,7 @@ public class Ninja : MonoBehaviour
 					transform.position = pt;
 					_DisableMove = true;
 					_OnGround = false;
-					float sd = std.deg;
-					_RotTgDeg = sd + 90f;
+					_RotTgDeg = std.deg + 90f;
 					PushSpeed(0);
 					_StunForce = -0.5f;
 					Setup.PlayAtPoint(_SE_Groggy, transform.position);
@@ -841,9 +840,6 @@ public class Ninja : MonoBehaviour
 
 		// Stun에서 넘어온 경우. 
 		if(type == 1) {
-			Rails rail = World._Instance._Rails;
-			Wall crnt = rail.GetCurrentTile();
-			Wall next = rail.GetNextTile();
 			tr.GetComponent<BoxCollider>().enabled = true;
 			tg_pos = tr.position;
 		}

@@ -108,7 +108,6 @@ public class Nindog : MonoBehaviour
 		case STATE.IDLE: break;
 		case STATE.BITE:
 			Coin coin = _List[0];
-			float dt = Time.time - _StateTime;
 			
 			float lerp = 0.3f;
 			Vector3 pos = transform.position;

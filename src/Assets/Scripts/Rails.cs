@@ -534,7 +534,6 @@ public class Rails : MonoBehaviour {
 
 	private	int	StageToNext()
 	{
-		int	stage	= _Stage ;
 		if( _Stage < ( TotalStage - 1 ) )
 		{
 			_Stage++ ;
@@ -1122,7 +1121,7 @@ public class Rails : MonoBehaviour {
 		
 		case PATTERN.SHURIKEN:
 		{
-			Wall next	= GenerateTile(Wall.TYPE.SHURIKEN, sub_r);
+			GenerateTile(Wall.TYPE.SHURIKEN, sub_r);
 			for( int i = 0; i < 3; i++ )
 			{
 				GenerateTile( Wall.TYPE.NORMAL, sub_r ) ;
@@ -1132,7 +1131,7 @@ public class Rails : MonoBehaviour {
 		
 		case PATTERN.SHURIKEN_HARD:
 		{
-			Wall next	= GenerateTile(Wall.TYPE.SHURIKEN, sub_r, new Wall.ShurikenGen( 1.0f, 1, 0 ) );
+			GenerateTile(Wall.TYPE.SHURIKEN, sub_r, new Wall.ShurikenGen( 1.0f, 1, 0 ) );
 			GenerateTile( Wall.TYPE.NORMAL, sub_r );
 			GenerateTile( Wall.TYPE.NORMAL, sub_r );
 			GenerateTile( Wall.TYPE.NORMAL, !sub_r );
@@ -1141,17 +1140,17 @@ public class Rails : MonoBehaviour {
 		
 		case PATTERN.CHARM:
 		{
-			Wall next	= GenerateTile(Wall.TYPE.CHARM, sub_r);
+			GenerateTile(Wall.TYPE.CHARM, sub_r);
 			for( int i = 0; i < 3; i++ )
 			{
-				Wall tile	= GenerateTile(Wall.TYPE.NORMAL, sub_r);
+				GenerateTile(Wall.TYPE.NORMAL, sub_r);
 			}
 		}
 		break;
 		
 		case PATTERN.CHARM_HARD:
 		{
-			Wall next	= GenerateTile(Wall.TYPE.CHARM, sub_r);
+			GenerateTile(Wall.TYPE.CHARM, sub_r);
 			for( int i = 0; i < 2; i++ )
 			{
 				GenerateTile( Wall.TYPE.NORMAL, sub_r ) ;
@@ -1377,8 +1376,6 @@ public class Rails : MonoBehaviour {
 		_Patterns.Clear();
 
 		int	nDist	= Ninja._Distance  ;
-		bool	A	= (_AshigaruPattern > 1);
-		A	= true ;
 		_Patterns.Add( PATTERN.CHANGE_DIR ) ;
 		if (nDist >= 50) 
 		{
@@ -1461,8 +1458,6 @@ public class Rails : MonoBehaviour {
 		int	nDist	= Ninja._Distance  ;
 		_Patterns.Clear() ;
 
-		bool	A	= (_AshigaruPattern > 1);
-		A	= true ;
 		_Patterns.Add( PATTERN.CHANGE_DIR ) ;
 
 		OnLevelData() ;

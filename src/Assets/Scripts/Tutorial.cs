@@ -99,9 +99,8 @@ public class Tutorial : MonoBehaviour
 		float right = crnt.GetRightDist(NinjaPos);
 		float forward = crnt.GetForwardDist(NinjaPos);
 
-		int step = _Step;
 		if(_OnEvent){return;}
-		switch(step)
+		switch(_Step)
 		{
 			case 0: if(distance == 4 && right >= 0) SetTutorialEvent(true,false,LangPack.Get(LangPack.TYPE.TUT0)); break;
 			case 1: if(distance == 6 && forward >=0) SetTutorialEvent(true,false, LangPack.Get(LangPack.TYPE.TUT1)); break;

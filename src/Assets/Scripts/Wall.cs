@@ -234,7 +234,6 @@ public class Wall : MonoBehaviour
 	private void CreateCoin(float coin_pos)
 	{
 		Vector3 pos = transform.position;
-		Vector3 normal = is_right ? -Vector3.forward : Vector3.right;
 		pos.y += 0.5f;
 		switch(_type)
 		{
