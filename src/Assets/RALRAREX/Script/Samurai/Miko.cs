@@ -58,7 +58,7 @@ public class Miko : Samurai {
             if (_TgDist > 0) {
                 _TgDeg = DEG_UNIT;  // 0도
             } else {
-                _TgDeg = (DEG_UNIT + 180) % 360;    // 180도
+                _TgDeg = (DEG_UNIT + FR_DEGREE) % 360;    // 180도
             }
             if (Time.time - _StateStTime > 1.0f) {
                 // 왔다갔다 패턴!!

@@ -86,7 +86,7 @@ public class OniNinja : Samurai {
             if (_TgDist > 0) {
                 _TgDeg = DEG_UNIT;  // 0도
             } else {
-                _TgDeg = (DEG_UNIT + 180) % 360;    // 180도
+                _TgDeg = (DEG_UNIT + FR_DEGREE) % 360;    // 180도
             }
             if (Time.time - _StateStTime > 1.0f) {
                 // 왔다갔다 패턴!!
