@@ -26,9 +26,9 @@ public class OniNinja : Samurai {
     }
 
     void OnShootShuriken() {
-        var sekeru = GameObject.Instantiate(Preference._Instance._DaiShuriken, transform.position + Vector3.up * 0.5f,
+        var dai_shuriken = GameObject.Instantiate(Preference._Instance._DaiShuriken, transform.position + Vector3.up * 0.5f,
                     Quaternion.identity);
-        var script = sekeru.GetComponent<DaiShuriken>();
+        var script = dai_shuriken.GetComponent<DaiShuriken>();
 
         float dir_speed = 0.175f;
         script.OnCreate(_Velocity + ((_TgDist > 0) ? (-_V_DIR * dir_speed) : (_V_DIR * dir_speed)), 
