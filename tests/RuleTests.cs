@@ -2,7 +2,7 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
-// the rules that the jobs rest on
+// the rules that the play rests on
 public class RuleTests
 {
 	[Fact]

@@ -2,8 +2,8 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// jobs 8 to 12: skills, bosses and stages, tutorial, themes, pause
-public class StageJobTests
+// skills, bosses and stages, tutorial, themes, pause
+public class StageTests
 {
 	[Theory]
 	[InlineData(3, Ninja.SKILL.WATER_DROP, Ninja.STATE.WATERDROP, "sound: water_drop")]	// through a bonfire

@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-public class JobTests
+public class GameTests
 {
 	[Fact]
 	public void BootLoadsTheSaveSignsInAndStartsTheWorld()
