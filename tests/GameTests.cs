@@ -110,6 +110,19 @@ public class GameTests
 		Assert.Equal(Ninja.STATE.RUN, p.Ninja._State);
 	}
 
+	class Seen : MonoBehaviour { public int _Count; void OnSeen() { ++_Count; } }
+
+	[Fact]
+	public void ADoubleShurikenIsWarnedByTheDoubleExclamation()
+	{
+		Play p = new Play(Play.Save(), seed: 8, stage: 5);
+		GameObject dbl = p.Ninja._EfctDblExclamation;
+		Seen seen = dbl.AddComponent<Seen>();
+		dbl.GetComponent<Animator>().AddEvent("DblExclam", 0f, "OnSeen");
+		Assert.True(p.RunUntil(() => p.Playing, 200));
+		Assert.True(p.Auto(() => seen._Count > 0, 300, jump: true));
+	}
+
 	[Fact]
 	public void GameOverSavesTheRecordAndRetryStartsAgain()
 	{

@@ -290,7 +290,7 @@ public class Ninja : MonoBehaviour
 	public void SetDblExclamation()
 	{
 		_EfctDblExclamation.SetActive(true);
-		Animator ani = _EfctExclamation.GetComponent<Animator>();
+		Animator ani = _EfctDblExclamation.GetComponent<Animator>();
 		ani.Play("DblExclam", 0, 0f);
 		StartCoroutine(WaitDisableDblExclamation());
 	}
