@@ -28,8 +28,21 @@ public class StageTests
 	{
 		Play p = new Play(Play.Save(skill: 1u << (int)Ninja.SKILL.NINDOG));
 		Assert.True(p.RunUntil(() => p.Playing, 200));
-		Assert.True(p.Ninja._Nindog.gameObject.activeSelf);
-		Assert.True(p.Auto(() => SocialSvc._GameData.data.money >= Rails._INITIAL_GOLD + 4));
+		Transform dog = p.Ninja._Nindog;
+		Assert.True(dog.gameObject.activeSelf);
+		Quaternion left = Quaternion.identity, bite = Quaternion.identity;
+		bool off = false, turned = false;
+		Assert.True(p.Auto(() => {
+			if(dog.parent == null) {	// off the hand: from where it leaves to where it bites
+				if(!off) left = dog.rotation;
+				bite = dog.rotation;
+			} else if(off) {
+				turned |= Mathf.Abs(Quaternion.Dot(left, bite)) < 0.999f;
+			}
+			off = dog.parent == null;
+			return SocialSvc._GameData.data.money >= Rails._INITIAL_GOLD + 4;
+		}));
+		Assert.True(turned);	// it turns toward the coin on its way
 		Assert.Contains("sound: nindog_bite", p.Log.ToString());
 		Assert.Equal(0u, (SocialSvc._GameData.data.money - Rails._INITIAL_GOLD) % 2);	// two a coin
 	}

@@ -78,11 +78,11 @@ public class Nindog : MonoBehaviour
 			
 			_BiteStQt = transform.rotation;
 			_BiteEdQt = Quaternion.FromToRotation(transform.right, coin_vec);
-			transform.rotation.SetFromToRotation(transform.forward, coin_vec);
+			transform.rotation = Quaternion.FromToRotation(transform.forward, coin_vec) * transform.rotation;
 			transform.Rotate(transform.right, 180f);
 			
-			_BiteStQt = transform.rotation;
-			_BiteEdQt = _BiteStQt;
+			_BiteEdQt = transform.rotation;
+			transform.rotation = _BiteStQt;
 			_Ani.CrossFade("NinDog_GetCoin", 0.1f);
 			break;
 		case STATE.ONGET:
