@@ -65,6 +65,31 @@ public class RuleTests
 			new object[] { l.record, l.total_distance, l.play_num, l.skill, l.char_selection, l.tutorial_enable, l.max_boss_encounter, l.money });
 	}
 
+	class User : UnityEngine.SocialPlatforms.ILocalUser
+	{
+		public bool authenticated { get; set; }
+		public void Authenticate(System.Action<bool> callback) { callback(authenticated); }
+	}
+
+	[Fact]
+	public void AnAchievementThatFailedToReportIsReportedAgain()
+	{
+		Play p = new Play();
+		UnityEngine.SocialPlatforms.ILocalUser was = Social.localUser;
+		User user = new User();	// offline, or not signed in
+		Social.localUser = user;
+		SocialSvc.Init();
+		try {
+			SocialSvc.ReportAchievement(1);
+			user.authenticated = true;
+			SocialSvc.ReportAchievement(1);
+		} finally {
+			Social.localUser = was;
+		}
+		Assert.Contains("ACHIEVEMENT_ID_2 reported=False", p.Log.ToString());
+		Assert.Contains("ACHIEVEMENT_ID_2 reported=True", p.Log.ToString());
+	}
+
 	[Theory]
 	[InlineData(350f, 0f, 10f)]
 	[InlineData(0f, 270f, -90f)]

@@ -62,9 +62,10 @@ public static class SocialSvc
 	{
 		if(_AchvState[idx] == 2)
 			return;
-		_AchvState[idx] = 2;
 		string id = "ACHIEVEMENT_ID_" + (idx + 1);
 		Social.ReportProgress(id, 100.0, (bool success) => {
+			if(success)
+				_AchvState[idx] = 2;
 			Debug.Log(" * Achievement " + id + " reported=" + success);
 		});
 	}
